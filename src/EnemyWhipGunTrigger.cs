@@ -20,9 +20,9 @@ namespace Kd
             // Volley starts at half the arc on the dir side and steps toward the other side, e.g.
             // angle 60, dir 1: +30, then toward -30.
             var currentAngle = dir * angle / 2f;
-            // Integer division: angle 60 with multiNum 4 gives 20, but angle 50 gives 16, so the
-            // fan falls short of the far edge. multiNum 1 divides by zero.
-            var betweenAngle = angle / (multiNum - 1);
+            // Steps as a float so the last bullet reaches the far edge: angle 50 with multiNum 4
+            // gives 16.67.
+            var betweenAngle = angle / (multiNum - 1f);
             for (int i = 0; i < multiNum; i++)
             {
                 CalcShotVector();

@@ -1,0 +1,7 @@
+namespace Kd
+{
+    public enum EnemyEventType
+    {
+        Dead,
+    }
+}

@@ -1,0 +1,11 @@
+namespace Kd
+{
+    public enum EnemyStates
+    {
+        Init,
+        Idle,
+        Shot,
+        Dead,
+        Sing,
+    }
+}

@@ -1,0 +1,7 @@
+namespace Kd
+{
+    public interface IObserver<T>
+    {
+        void OnTrigger(T data);
+    }
+}

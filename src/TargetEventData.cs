@@ -1,0 +1,8 @@
+namespace Kd
+{
+    public class TargetEventData
+    {
+        public EnemyEventType eventType;
+        public object data;
+    }
+}
