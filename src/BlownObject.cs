@@ -20,7 +20,6 @@ namespace Kd
         {
             if (!isBlown) return;
 
-            // Falls under gravity.
             velocity.y -= 9.81f * Time.deltaTime;
             transform.position += velocity * Time.deltaTime;
         }

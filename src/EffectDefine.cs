@@ -17,10 +17,7 @@ namespace Kd
             if (position != Vector3.zero) effect.transform.position = position;
             if (direction != Vector3.zero) effect.transform.forward = direction;
             effect.Play();
-            if (!IsMute)
-            {
-                SingletonMonoBehaviour<SoundManager>.Inst.PlaySE(clip, volume, pitch);
-            }
+            if (!IsMute) SingletonMonoBehaviour<SoundManager>.Inst.PlaySE(clip, volume, pitch);
         }
     }
 }

@@ -15,15 +15,8 @@ namespace Kd
             fsm = new StateMachine(this);
         }
 
-        void Start()
-        {
-            fsm.ChangeState(EnemyStates.Init);
-        }
-
-        void Update()
-        {
-            fsm.Update();
-        }
+        void Start() => fsm.ChangeState(EnemyStates.Init);
+        void Update() => fsm.Update();
 
         public bool IsDead() => fsm.State == EnemyStates.Dead;
 
@@ -33,12 +26,8 @@ namespace Kd
             KdSubject.Notify(new TargetEventData { eventType = EnemyEventType.Dead, data = this });
         }
 
-        public void Revive()
-        {
-            fsm.ChangeState(EnemyStates.Idle);
-        }
+        public void Revive() => fsm.ChangeState(EnemyStates.Idle);
 
-        // The flat direction from the player to this enemy.
         public Vector3 GetDamageDir()
         {
             var dir = transform.position - SingletonMonoBehaviour<PlayingManager>.Inst.Player.transform.position;
@@ -47,14 +36,7 @@ namespace Kd
         }
 
         // Attack reaction to the gun trigger this enemy holds.
-        public void OnAttack(EnemyGunTrigger trigger)
-        {
-            skAnim.AnimationState.SetAnimation(1, "Shot", false);
-        }
-
-        public void OnAttackEnd(EnemyGunTrigger trigger)
-        {
-            fsm.ChangeState(EnemyStates.Idle);
-        }
+        public void OnAttack(EnemyGunTrigger trigger) => skAnim.AnimationState.SetAnimation(1, "Shot", false);
+        public void OnAttackEnd(EnemyGunTrigger trigger) => fsm.ChangeState(EnemyStates.Idle);
     }
 }

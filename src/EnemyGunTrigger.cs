@@ -15,14 +15,13 @@ namespace Kd
         public float coolTime;
         public float endDelay;
 
-        // Null where their time is 0.
         protected WaitForSeconds startDelayWait;
         protected WaitForSeconds coolTimeWait;
         protected WaitForSeconds endDelayWait;
 
         public Vector3 ShotForward { get; set; }
 
-        // Where bullets spawn: the shot point seen from the camera, on the default y plane.
+        // The shot point seen from the camera, on the default y plane.
         protected Vector3 ShotPosition => Utils.GetCameraPoint(shotPoint.position, Consts.defaultYPlane);
 
         void Awake()
@@ -34,14 +33,10 @@ namespace Kd
 
         static WaitForSeconds MakeWait(float time) => time > 0 ? new WaitForSeconds(time) : null;
 
-        public void StartShot()
-        {
-            StartCoroutine(Shot());
-        }
+        public void StartShot() => StartCoroutine(Shot());
 
         protected abstract IEnumerator Shot();
 
-        // Aims ShotForward at the player, level.
         protected void CalcShotVector()
         {
             var dir = SingletonMonoBehaviour<PlayingManager>.Inst.Player.center.position - ShotPosition;
@@ -58,14 +53,7 @@ namespace Kd
 
         protected Vector3 GetRayOffset() => transform.position;
 
-        protected void PlayMuzzleFlash()
-        {
-            Pool.Effects.Spawn(muzzleFlashPrefab, ShotPosition, shotPoint.rotation);
-        }
-
-        protected void PlayLightEffect()
-        {
-            lightEffect.ManualStart(0, -1);
-        }
+        protected void PlayMuzzleFlash() => Pool.Effects.Spawn(muzzleFlashPrefab, ShotPosition, shotPoint.rotation);
+        protected void PlayLightEffect() => lightEffect.ManualStart(0, -1);
     }
 }

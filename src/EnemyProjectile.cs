@@ -5,7 +5,7 @@ namespace Kd
 {
     public class EnemyProjectile : MonoBehaviour
     {
-        [SerializeField] float hitRadius = 0.5f;
+        [SerializeField] float hitRadius = 0.6f;
 
         public float bulletSpeed;
         public bool rayEnabled;
@@ -14,9 +14,7 @@ namespace Kd
         protected SpawnPool pool;
         float rayY;
 
-        protected virtual void Awake()
-        {
-        }
+        protected virtual void Awake() { }
 
         protected virtual void OnSpawned(SpawnPool pool)
         {
@@ -31,10 +29,7 @@ namespace Kd
             Velocity = transform.forward * bulletSpeed;
         }
 
-        public void Shot()
-        {
-            Shot(transform.position);
-        }
+        public void Shot() => Shot(transform.position);
 
         protected virtual void Update()
         {
@@ -55,7 +50,7 @@ namespace Kd
             }
         }
 
-        // Checks the stretch moved this frame, at the ray's height, against the player's center.
+        // The stretch moved this frame, at the ray's height, against the player's center.
         bool HitsPlayer(Vector3 from, Vector3 to)
         {
             from.y = to.y = rayY;

@@ -10,10 +10,7 @@ namespace Kd
 
         public event Action SingCallback;
 
-        void Init_Enter()
-        {
-            fsm.ChangeState(EnemyStates.Idle);
-        }
+        void Init_Enter() => fsm.ChangeState(EnemyStates.Idle);
 
         void Idle_Update()
         {

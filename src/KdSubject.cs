@@ -4,17 +4,10 @@ namespace Kd
 {
     public static class KdSubject
     {
-        static readonly List<IObserver<TargetEventData>> listeners = new List<IObserver<TargetEventData>>();
+        static readonly List<IObserver<TargetEventData>> listeners = new();
 
-        public static void AddListener(IObserver<TargetEventData> listener)
-        {
-            listeners.Add(listener);
-        }
-
-        public static void RemoveListener(IObserver<TargetEventData> listener)
-        {
-            listeners.Remove(listener);
-        }
+        public static void AddListener(IObserver<TargetEventData> listener) => listeners.Add(listener);
+        public static void RemoveListener(IObserver<TargetEventData> listener) => listeners.Remove(listener);
 
         public static void Notify(TargetEventData data)
         {

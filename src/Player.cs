@@ -9,14 +9,10 @@ namespace Kd
         Vector3 lastPosition;
         Vector3 velocity;
 
-        void Start()
-        {
-            lastPosition = transform.position;
-        }
+        void Start() => lastPosition = transform.position;
 
         void Update()
         {
-            // Measured from how far it moved since the last frame.
             if (Time.deltaTime > 0) velocity = (transform.position - lastPosition) / Time.deltaTime;
             lastPosition = transform.position;
         }

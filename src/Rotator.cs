@@ -6,9 +6,6 @@ namespace Kd
     {
         public Vector3 degreePerSec;
 
-        void Update()
-        {
-            transform.Rotate(degreePerSec * Time.deltaTime);
-        }
+        void Update() => transform.Rotate(degreePerSec * Time.deltaTime);
     }
 }

@@ -12,9 +12,6 @@ namespace Kd
             source.PlayOneShot(clip, volume);
         }
 
-        public void PlaySEForce(AudioClip clip)
-        {
-            PlaySE(clip);
-        }
+        public void PlaySEForce(AudioClip clip) => PlaySE(clip);
     }
 }

@@ -6,9 +6,6 @@ namespace Kd
 
         public int Exp { get; private set; }
 
-        public void AddExp()
-        {
-            Exp++;
-        }
+        public void AddExp() => Exp++;
     }
 }

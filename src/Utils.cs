@@ -15,11 +15,10 @@ namespace Kd
             return cam + dir * ((yPlane - cam.y) / dir.y);
         }
 
-        // Where a bullet from shotPos at bulletSpeed meets a target moving straight on; the target's
-        // position when it never does.
+        // Where a bullet meets a target moving straight on; the target's position when it never does.
         public static Vector3 GetLinePredictionPos(Vector3 shotPos, Vector3 targetPos, Vector3 targetVelocity, float bulletSpeed)
         {
-            // |d + v t| = s t gives a t^2 + 2 b t + c = 0; the first meeting is the smaller positive root.
+            // |d + v t| = s t
             var d = targetPos - shotPos;
             var a = Vector3.Dot(targetVelocity, targetVelocity) - bulletSpeed * bulletSpeed;
             var b = Vector3.Dot(d, targetVelocity);
@@ -30,7 +29,6 @@ namespace Kd
             return t > 0 ? targetPos + targetVelocity * t : targetPos;
         }
 
-        // A random point in the unit circle on the XZ plane.
         public static Vector3 GetInsideUnitCircle()
         {
             var angle = UnityEngine.Random.Range(0, 2 * MathF.PI);

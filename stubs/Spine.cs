@@ -1,89 +1,57 @@
-// Plain stand-in for the Spine animation runtime (Spine, Spine.Unity): keeps tracks and their time, draws nothing.
-// The host lists a skeleton's animations, with their durations, and its skins, as an exported skeleton would.
+// Plain stand-in for the Spine animation runtime (Spine): keeps tracks and their time, draws nothing.
+// The host lists a skeleton's animations, with their durations, and its skins.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Spine
+namespace Spine;
+
+public record Animation(string Name, float Duration);
+
+public record Skin(string Name);
+
+public class SkeletonData
 {
-    public class Animation
-    {
-        public Animation(string name, float duration) => (Name, Duration) = (name, duration);
+    readonly Animation[] animations;
+    readonly string[] skins;
 
-        public string Name { get; }
-        public float Duration { get; }
-    }
+    public SkeletonData(Animation[] animations, params string[] skins) => (this.animations, this.skins) = (animations, skins);
 
-    public class Skin
-    {
-        public Skin(string name) => Name = name;
-        public string Name { get; }
-    }
-
-    public class SkeletonData
-    {
-        readonly Animation[] animations;
-        readonly string[] skins;
-
-        public SkeletonData(Animation[] animations, params string[] skins) => (this.animations, this.skins) = (animations, skins);
-
-        public Animation FindAnimation(string name) => animations.FirstOrDefault(a => a.Name == name);
-        public Skin FindSkin(string name) => skins.Contains(name) ? new Skin(name) : null;
-    }
-
-    public class Skeleton
-    {
-        public Skeleton(SkeletonData data) => Data = data;
-        public SkeletonData Data { get; }
-        public float ScaleX { get; set; } = 1;
-        public Skin Skin { get; private set; }
-        public void SetSkin(Skin skin) => Skin = skin;
-    }
-
-    public class TrackEntry
-    {
-        public Animation Animation { get; internal set; }
-        public float TrackTime { get; internal set; }
-        public bool IsComplete => TrackTime >= Animation.Duration;
-    }
-
-    public class AnimationState
-    {
-        readonly SkeletonData data;
-        readonly Dictionary<int, TrackEntry> tracks = new();
-
-        public AnimationState(SkeletonData data) => this.data = data;
-
-        public TrackEntry SetAnimation(int track, string name, bool loop)
-            => SetAnimation(track, data.FindAnimation(name) ?? throw new ArgumentException("Animation not found: " + name), loop);
-
-        public TrackEntry SetAnimation(int track, Animation animation, bool loop)
-            => tracks[track] = new TrackEntry { Animation = animation ?? throw new ArgumentNullException(nameof(animation)) };
-
-        public TrackEntry SetEmptyAnimation(int track, float mixDuration) => SetAnimation(track, new Animation("<empty>", 0), false);
-        public TrackEntry GetCurrent(int track) => tracks.GetValueOrDefault(track);
-
-        public void Update(float delta)
-        {
-            foreach (var t in tracks.Values)
-            {
-                t.TrackTime += delta;
-            }
-        }
-    }
+    public Animation FindAnimation(string name) => animations.FirstOrDefault(a => a.Name == name);
+    public Skin FindSkin(string name) => skins.Contains(name) ? new Skin(name) : null;
 }
 
-namespace Spine.Unity
+public class Skeleton
 {
-    public class SkeletonAnimation : UnityEngine.MonoBehaviour
-    {
-        public SkeletonData skeletonData;
-        Skeleton skeletonInstance;
-        AnimationState state;
+    public Skeleton(SkeletonData data) => Data = data;
+    public SkeletonData Data { get; }
+    public float ScaleX { get; set; } = 1;
+    public Skin Skin { get; private set; }
+    public void SetSkin(Skin skin) => Skin = skin;
+}
 
-        public Skeleton skeleton => skeletonInstance ??= new Skeleton(skeletonData);
-        public AnimationState AnimationState => state ??= new AnimationState(skeletonData);
+public class TrackEntry
+{
+    public Animation Animation { get; internal set; }
+    public float TrackTime { get; internal set; }
+    public bool IsComplete => TrackTime >= Animation.Duration;
+}
 
-        void Update() => AnimationState.Update(UnityEngine.Time.deltaTime);
-    }
+public class AnimationState
+{
+    readonly SkeletonData data;
+    readonly Dictionary<int, TrackEntry> tracks = new();
+
+    public AnimationState(SkeletonData data) => this.data = data;
+
+    public TrackEntry SetAnimation(int track, string name, bool loop)
+        => SetAnimation(track, data.FindAnimation(name) ?? throw new ArgumentException("Animation not found: " + name), loop);
+
+    public TrackEntry SetAnimation(int track, Animation animation, bool loop)
+        => tracks[track] = new TrackEntry { Animation = animation ?? throw new ArgumentNullException(nameof(animation)) };
+
+    public TrackEntry SetEmptyAnimation(int track, float mixDuration) => SetAnimation(track, new Animation("<empty>", 0), false);
+    public TrackEntry GetCurrent(int track) => tracks.GetValueOrDefault(track);
+
+    public void Update(float delta) => tracks.Values.ToList().ForEach(t => t.TrackTime += delta);
 }
