@@ -53,7 +53,7 @@ namespace Kd
 
         protected Vector3 GetRayOffset() => transform.position;
 
-        protected void PlayMuzzleFlash() => Pool.Effects.Spawn(muzzleFlashPrefab, ShotPosition, shotPoint.rotation);
+        protected void PlayMuzzleFlash() => Pool.Effects.Spawn(muzzleFlashPrefab, shotPoint.position, shotPoint.rotation);
         protected void PlayLightEffect() => lightEffect.ManualStart(0, -1);
     }
 }
