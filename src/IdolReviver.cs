@@ -5,7 +5,7 @@ namespace Kd
 {
     /// <summary>
     /// Each time the idol sings, dead revivers are revived after a note line and a circle effect;
-    /// if the idol dies first, revivers are killed and rewarded.
+    /// if the idol dies first, living revivers are killed and rewarded.
     /// </summary>
     public class IdolReviver : MonoBehaviour, IObserver<TargetEventData>
     {
@@ -129,7 +129,8 @@ namespace Kd
                 }
                 foreach (var x in revivers)
                 {
-                    // Killing the revivers gives exp and money for each one, like normal kills.
+                    // Killing the living revivers gives exp and money for each one, like normal kills.
+                    if (x.IsDead()) continue;
                     x.Kill();
                     StageStatus.Current.AddExp();
                     SingletonMonoBehaviour<DropItemSpawner>.Inst.DropMoney(x.transform.position, 1);

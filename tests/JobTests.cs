@@ -98,7 +98,7 @@ public class JobTests
     [Fact]
     public void IdolDeathKillsAndPaysForTheRevivers()
     {
-        Assert.Equal("idol killed mid-revival: dead True True, auras False False, line False False, SE 2 1, exp 2, money 2", Stage.Idol().Last());
+        Assert.Equal("idol killed mid-revival: dead True True, auras False False, line False False, SE 2 1, exp 1, money 1", Stage.Idol().Last());
     }
 
     [Fact]
