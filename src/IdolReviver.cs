@@ -159,12 +159,12 @@ namespace Kd
         /// </summary>
         protected virtual void OnEnable()
         {
-            KdSubject.AddListener(this as IObserver<TargetEventData>);
+            KdSubject.AddListener(this);
         }
 
         protected virtual void OnDisable()
         {
-            KdSubject.RemoveListener(this as IObserver<TargetEventData>);
+            KdSubject.RemoveListener(this);
         }
     }
 }
