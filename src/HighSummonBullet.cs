@@ -105,13 +105,13 @@ namespace Kd
                 tmpTime += Time.deltaTime;
                 for (int i = 0; i < rotators.Length; i++)
                 {
-                    var abc = Mathf.Lerp(rotatorSpeedMin, rotatorSpeedMax, tmpTime / existDuration);
+                    var rotatorSpeed = Mathf.Lerp(rotatorSpeedMin, rotatorSpeedMax, tmpTime / existDuration);
 
                     // This check reads the signed speed; negative-spinning rotators are always
                     // below max, so they keep being set each frame.
                     if (rotators[i].degreePerSec.x < rotatorSpeedMax)
                     {
-                        rotators[i].degreePerSec.x = (i % 2 == 0 ? -1 : 1) * abc;
+                        rotators[i].degreePerSec.x = (i % 2 == 0 ? -1 : 1) * rotatorSpeed;
                     }
                 }
 
