@@ -37,9 +37,9 @@ namespace Kd
             while (tmpTime < duration)
             {
                 // Widens x and z from 0 to 1 while y stays 1, so the beam grows sideways only.
-                var addScale = Vector3.one * (tmpTime / duration);
-                addScale.y = 1f;
-                transform.localScale = addScale;
+                var scale = Vector3.one * (tmpTime / duration);
+                scale.y = 1f;
+                transform.localScale = scale;
                 tmpTime += Time.deltaTime;
             
                 yield return null;
@@ -65,9 +65,9 @@ namespace Kd
             var tmpTime = 0F;
             while (tmpTime < duration)
             {
-                var addScale = Vector3.one * (1 - tmpTime / duration);
-                addScale.y = 1f;
-                transform.localScale = addScale;
+                var scale = Vector3.one * (1 - tmpTime / duration);
+                scale.y = 1f;
+                transform.localScale = scale;
                 tmpTime += Time.deltaTime;
             
                 yield return null;
