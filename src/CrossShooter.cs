@@ -107,7 +107,7 @@ namespace Kd
             {
                 FinishCharges();
                 SpawnBullet();
-                skAnim.AnimationState.SetAnimation(1, "Shot", false);
+                skAnim.AnimationState.SetAnimation(idleTrack, "Shot", false);
                 
                 // SE
                 SingletonMonoBehaviour<SoundManager>.Inst.PlaySE(shotClip);
@@ -120,7 +120,7 @@ namespace Kd
                 {
                     isCross = !isCross;
                     TrackEntry t = skAnim.AnimationState
-                                .SetAnimation(0, isCross ? x_Cross : cross_X, false);
+                                .SetAnimation(gunDirTrack, isCross ? x_Cross : cross_X, false);
                     // A strong turret waits for the rotate animation to finish, so the next volley
                     // fires from the swapped guns.
                     yield return new WaitUntil(() => t.IsComplete);
@@ -199,8 +199,8 @@ namespace Kd
             FinishCharges();
 
             shotLight.gameObject.SetActive(false);
-            skAnim.AnimationState.SetAnimation(0, "Dead", false);
-            skAnim.AnimationState.SetEmptyAnimation(1, 0f);
+            skAnim.AnimationState.SetAnimation(gunDirTrack, "Dead", false);
+            skAnim.AnimationState.SetEmptyAnimation(idleTrack, 0f);
             GetComponent<NavMeshObstacle>().enabled = false;
 
             blowObject.Blow(GetDamageDir());
